@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class AudioController : MonoBehaviour
+{
+    void Start()
+    {
+        // Keeps this object and its audio alive across scene loads.
+        DontDestroyOnLoad(gameObject);
+    }
+
+    void Update()
+    {
+        
+    }
+}
