@@ -17,7 +17,7 @@ public class CellController : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        
+        StartCoroutine(Move());
     }
 
     // Update is called once per frame
@@ -39,10 +39,9 @@ public class CellController : MonoBehaviour
 
                     insideCharacter.GetComponent<CharController>().dodgeChance = cellMissChanceForMe;
                 }
-                else
+                else if (trap)
                 {
-                    // With no trap, the saved value is written back every frame. Before any trap
-                    // has applied, it is still zero, which sets the fighter's dodge chance to 0.
+                    // When the trap ends, the saved dodge chance is written back once.
                     trap = false;
                     insideCharacter.GetComponent<CharController>().dodgeChance = currMissChance;
                 }
@@ -58,7 +57,7 @@ public class CellController : MonoBehaviour
                     }
                     insideCharacter.GetComponent<CharController>().dodgeChance = cellMissChanceForEnemy;
                 }
-                else
+                else if (trap)
                 {
                     trap = false;
                     insideCharacter.GetComponent<CharController>().dodgeChance = currMissChance;

@@ -203,7 +203,7 @@ public class CharController : MonoBehaviour
         // hit is halved. Halving is applied after armour and dodge.
         if (knightShield)
             _damage /= 2;
-        else if (Random.Range(knightShieldChance, 1f) < knightShieldChance)
+        else if (Random.Range(0f, 1f) < knightShieldChance)
             knightShield = true;
 
         currHp -= _damage;
@@ -1645,7 +1645,7 @@ public class CharController : MonoBehaviour
             int ran = 0;
             // Candidate cells are indices 0..8 or 56..63, so the board must hold at least 64
             // cells.
-            if (Random.Range(0, 2) > 1)
+            if (Random.Range(0, 2) > 0)
                 ran = Random.Range(0, 9);
             else
                 ran = Random.Range(56, 64);
