@@ -10,13 +10,13 @@ public class OfferTests : PlayTest
     {
         Start(1);
         Assert.All(Game.charAvailable, offer => Assert.Equal(1, offer.GetComponent<CharController>().price));
-        Assert.DoesNotContain("Offer0 ", screen.Split('\n')[screen.Split('\n').ToList().FindIndex(l => l.StartsWith("Buttons:"))] + " ");
+        Assert.False(Clickable("Offer0"));
         Do("click Line");
-        Assert.Contains(" Offer4 ", screen);
+        Assert.True(Clickable("Offer4"));
         Assert.All(Game.cams, cam => Assert.True(cam.activeSelf));
         Assert.False(Game.canvasController.overlayCanvas.GetComponent<Canvas>().enabled);
         Do("click Line");
-        Assert.DoesNotContain(" Offer4 ", screen);
+        Assert.False(Clickable("Offer4"));
         Assert.All(Game.cams, cam => Assert.False(cam.activeSelf));
     }
 

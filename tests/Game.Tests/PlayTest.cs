@@ -34,6 +34,8 @@ public abstract class PlayTest : IDisposable
     /// <summary>The text that the screen shows for that object name, or null when it shows none.</summary>
     protected string Shown(string name) => screen.Split('\n').FirstOrDefault(l => l.StartsWith(name + ": "))?.Substring(name.Length + 2);
 
+    protected bool Clickable(string name) => (" " + Shown("Buttons") + " ").Contains(" " + name + " ");
+
     protected static GameController Game => GameObject.FindGameObjectWithTag("GameController").GetComponent<GameController>();
 
     protected static GameObject[] Named(string name) => Engine.SceneObjects().Where(o => o.name == name).ToArray();
