@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class CombatTests : PlayTest
+{
+    [Fact]
+    public void EveryUnitMovesFightsAndCastsItsAbility()
+    {
+        // Each pair of units fights twice against the enemy team that its budget draws; a cast is
+        // seen as the caster's mana falling.
+        HashSet<string> cast = new HashSet<string>();
+        HashSet<Color> clouds = new HashSet<Color>();
+        bool moved = false;
+        for (int fight = 0; fight < 40; fight++)
+        {
+            int pair = fight % 20;
+            Start(pair, "Level=10", "CurrLevel=" + (10 + fight / 20), "Cell11=" + pair, "Cell12=" + (pair + 20));
+            GameController game = Game;
+            Vector3 start = Unit("Cell11").transform.position;
+            Dictionary<CharController, float> mana = new Dictionary<CharController, float>();
+            Do("click Play");
+            for (int step = 0; step < 1500 && game; step++)
+            {
+                foreach (CharController unit in game.myCharsOnBoard.Concat(game.enemyBoard).Select(u => u.GetComponent<CharController>()))
+                {
+                    if (mana.TryGetValue(unit, out float before) && unit.mana < before)
+                    {
+                        cast.Add(unit.characterRace + "" + unit.characterClass);
+                    }
+                    mana[unit] = unit.mana;
+                }
+                moved |= game.myCharsOnBoard[0].transform.position != start;
+                clouds.UnionWith(Named("Damage").Select(t => t.GetComponent<Text>().color));
+                Engine.Run(0.1f);
+            }
+            Assert.False(game);
+        }
+        Assert.Equal(Game.characterList.Select(u => u.name).OrderBy(n => n), cast.OrderBy(n => n));
+        Assert.True(moved);
+        Assert.Superset(new HashSet<Color> { Color.white, Game.canvasController.enemyColor, Game.canvasController.criticalColor, Game.canvasController.healingColor }, clouds);
+    }
+}
