@@ -138,8 +138,13 @@ public class GameController : MonoBehaviour
         List<CellController> cells = AllCells();
         foreach (CellController first in cells)
         {
-            List<CellController> same = cells.FindAll(c => c.insideCharacter != null && first.insideCharacter != null && c.insideCharacter.GetComponent<CharController>().id == first.insideCharacter.GetComponent<CharController>().id && c.insideCharacter.GetComponent<CharController>().merge == first.insideCharacter.GetComponent<CharController>().merge);
-            if (same.Count >= 3 && first.insideCharacter.GetComponent<CharController>().merge < 2)
+            if (first.insideCharacter == null || first.insideCharacter.GetComponent<CharController>().merge > 1)
+            {
+                continue;
+            }
+            CharController _char = first.insideCharacter.GetComponent<CharController>();
+            List<CellController> same = cells.FindAll(c => c.insideCharacter != null && c.insideCharacter.GetComponent<CharController>().id == _char.id && c.insideCharacter.GetComponent<CharController>().merge == _char.merge);
+            if (same.Count >= 3)
             {
                 same.RemoveRange(3, same.Count - 3);
                 CellController kept = same.Find(c => !c.fence) ?? same[0];

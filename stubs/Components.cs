@@ -112,7 +112,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        static IEnumerable<BoxCollider> Colliders() => Engine.objects.Where(o => !o.destroyed && !o.asset && o.activeInHierarchy)
+        static IEnumerable<BoxCollider> Colliders() => Engine.objects.Where(o => !o.destroyed && o.activeInHierarchy)
             .SelectMany(o => o.components.OfType<BoxCollider>()).Where(c => c.enabled && !c.destroyed);
 
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents)

@@ -30,18 +30,23 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object obj) => ((obj as GameObject) ?? ((Component)obj).gameObject).transform.root.gameObject.keep = true;
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent.position, parent.rotation, parent);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Instantiate(original, position, rotation, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+        public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             GameObject clone = CloneTree((GameObject)(Object)original, parent, map);
             foreach (var pair in map)
                 if (pair.Key is Component c && !(c is Transform)) CopyFields(c, pair.Value, c.GetType(), map);
             clone.name = original.name + "(Clone)";
-            clone.transform.position = position;
-            clone.transform.rotation = rotation;
             return (T)(Object)clone;
+        }
+
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Instantiate(original, position, rotation, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+        {
+            T clone = Instantiate(original, parent);
+            ((GameObject)(Object)clone).transform.position = position;
+            ((GameObject)(Object)clone).transform.rotation = rotation;
+            return clone;
         }
 
         static GameObject CloneTree(GameObject source, Transform parent, Dictionary<object, object> map)
@@ -111,7 +116,7 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         [NonSerialized] internal List<Component> components = new List<Component>();
-        internal bool active = true, keep, asset;
+        internal bool active = true, keep;
         public string tag = "Untagged";
         public int layer;
         public Transform transform { get; }
