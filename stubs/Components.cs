@@ -154,7 +154,6 @@ namespace UnityEngine
         static bool held, down, up;
         public static bool GetMouseButtonDown(int button) => button == 0 && down;
         public static bool GetMouseButtonUp(int button) => button == 0 && up;
-        public static bool GetMouseButton(int button) => button == 0 && held;
 
         /// <summary>The host presses or releases the left button for the next frame.</summary>
         public static void SetMouseButton(bool pressed)
@@ -197,12 +196,6 @@ namespace UnityEngine
         public static void DeleteKey(string key)
         {
             if (Values.Remove(key)) Save();
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
         }
     }
 }
