@@ -12,6 +12,17 @@ public class FightTests : PlayTest
         Do("wait 1");
     }
 
+    /// <summary>Plays the round out: waits until the title leaves the round the fight began in.</summary>
+    void FightToTheEnd()
+    {
+        string round = Shown("LevelTitle");
+        Do("click Play");
+        for (int i = 0; i < 60 && Shown("LevelTitle") == round; i++)
+        {
+            Do("wait 1");
+        }
+    }
+
     [Fact]
     public void PlayBuildsTheEnemyTeamFromTheBudgetAndBuffsTheTeam()
     {
@@ -47,11 +58,7 @@ public class FightTests : PlayTest
     public void VictoryPaysSilverAndMovesOnWithTheTeam()
     {
         Start(1, "Level=1", "CurrLevel=10", "Silver=0", "Cell0=3", "CellMerge0=2", "Cell1=3", "CellMerge1=2");
-        Do("click Play");
-        for (int i = 0; i < 60 && Shown("LevelTitle") == "Round 1"; i++)
-        {
-            Do("wait 1");
-        }
+        FightToTheEnd();
         Assert.Equal("Round 2", Shown("LevelTitle"));
         Assert.Equal("1", Shown("Silver"));
         Assert.Equal(2, Unit("Cell0").merge);
@@ -63,11 +70,7 @@ public class FightTests : PlayTest
     public void DefeatResetsTheRunPaysGoldAndOpensTheShop()
     {
         Start(1, "Level=4", "CurrLevel=0", "GoldBonus=2", "StartCoin=1", "Silver=9", "Cell0=0", "Cell64=1");
-        Do("click Play");
-        for (int i = 0; i < 60 && Shown("LevelTitle") == "Round 4"; i++)
-        {
-            Do("wait 1");
-        }
+        FightToTheEnd();
         Assert.Equal("Round 1", Shown("LevelTitle"));
         Assert.Equal("5", Shown("Gold"));
         Assert.Equal("3", Shown("Silver"));
