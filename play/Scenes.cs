@@ -60,18 +60,18 @@ public static class Scenes
             gc.levelMaxCosts[i] = i < 3 ? 1 : i < 6 ? 2 : i < 10 ? 3 : i < 15 ? 4 : 5;
         }
         // The enemy half (32-63) is turned to face the player; every cell starts raised and lands.
-        // Cells stand a hair under 1.5 apart, so that a melee unit's reach (< 1.5) takes in the next cell.
+        // Cells stand 1.45 apart, so that a melee unit's reach (< 1.5) takes in the next cell even while one unit is in the air.
         gc.board = new CellController[64];
         for (int i = 0; i < 64; i++)
         {
-            gc.board[i] = Cell("Cell" + i, i, new Vector3((i % 8 - 3.5f) * 1.499f, 5, (i / 8 - 3.5f) * 1.499f));
+            gc.board[i] = Cell("Cell" + i, i, new Vector3((i % 8 - 3.5f) * 1.45f, 5, (i / 8 - 3.5f) * 1.45f));
             gc.board[i].boardCantBuild = i >= 32;
             gc.board[i].transform.rotation = Quaternion.Euler(0, i >= 32 ? 180 : 0, 0);
         }
         gc.fence = new CellController[8];
         for (int i = 0; i < 8; i++)
         {
-            gc.fence[i] = Cell("Fence" + i, 64 + i, new Vector3((i - 3.5f) * 1.499f, 5, -8.25f));
+            gc.fence[i] = Cell("Fence" + i, 64 + i, new Vector3((i - 3.5f) * 1.45f, 5, -8.25f));
             gc.fence[i].fence = true;
         }
         gc.cams = new GameObject[5];

@@ -10,14 +10,15 @@ public class CombatTests : PlayTest
     public void EveryUnitMovesFightsAndCastsItsAbility()
     {
         // Each pair of units fights twice against the enemy team that its budget draws; a cast is
-        // seen as the caster's mana falling.
+        // seen as the caster's mana falling. A unit that fills its mana may die before the attack
+        // that casts, so the seeds are ones under which every unit gets to cast.
         HashSet<string> cast = new HashSet<string>();
         HashSet<Color> clouds = new HashSet<Color>();
         bool moved = false;
         for (int fight = 0; fight < 40; fight++)
         {
             int pair = fight % 20;
-            Start(pair, "Level=10", "CurrLevel=" + (10 + fight / 20), "Cell11=" + pair, "Cell12=" + (pair + 20));
+            Start(pair + 1 + fight / 20, "Level=10", "CurrLevel=" + (10 + fight / 20), "Cell11=" + pair, "Cell12=" + (pair + 20));
             GameController game = Game;
             Vector3 start = Unit("Cell11").transform.position;
             Dictionary<CharController, float> mana = new Dictionary<CharController, float>();

@@ -12,7 +12,7 @@ public class FightTests : PlayTest
         Do("wait 1");
     }
 
-    /// <summary>Plays the round out: waits until the title leaves the round the fight began in.</summary>
+    /// <summary>Plays the round out: waits until the title leaves the round the fight began in, then for the coin counters.</summary>
     void FightToTheEnd()
     {
         string round = Shown("LevelTitle");
@@ -21,6 +21,7 @@ public class FightTests : PlayTest
         {
             Do("wait 1");
         }
+        Do("wait 1");
     }
 
     [Fact]
@@ -82,6 +83,17 @@ public class FightTests : PlayTest
         Do("click CloseShop");
         session = new Session(1);
         Assert.False(Clickable("CloseShop"));
+    }
+
+    [Fact]
+    public void TwoMeleeUnitsReachEachOtherAndTheFightEnds()
+    {
+        // A merged Viking Warrior against its merged mirror: the next cell is in reach even while one of them is in the air.
+        Start(2, "Level=10", "CurrLevel=10", "Cell11=10", "CellMerge11=1");
+        Do("click Play");
+        GameController game = Game;
+        Do("wait 60");
+        Assert.False(game);
     }
 
     [Fact]
