@@ -31,18 +31,20 @@ public class Session
     {
         string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         string said = "";
+        int nth = 1;
+        float seconds = 0;
         switch (words.Length == 0 ? "" : words[0])
         {
-            case "click":
-                said = Click(words[1], words.Length > 2 ? int.Parse(words[2]) : 1);
+            case "click" when words.Length > 1 && (words.Length == 2 || int.TryParse(words[2], out nth)):
+                said = Click(words[1], nth);
                 Engine.Run(1);
                 break;
-            case "drag":
+            case "drag" when words.Length > 2 && Find(words[1])?.GetComponent<CellController>() != null && Find(words[2])?.GetComponent<CellController>() != null:
                 Drag(words[1], words[2]);
                 Engine.Run(1);
                 break;
-            case "wait":
-                Engine.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
+            case "wait" when words.Length > 1 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds):
+                Engine.Run(seconds);
                 break;
             case "show":
                 Engine.Run(1);

@@ -55,6 +55,7 @@ public class BoardTests : PlayTest
         CharController viking = Unit("Fence0");
         Do("drag Fence0 Cell40");
         Do("drag Fence0 Fence5");
+        Assert.StartsWith("Commands:", Do("drag Fence0 Cell99"));
         Assert.Same(viking, Unit("Fence0"));
         Assert.Null(Unit("Cell40"));
 
