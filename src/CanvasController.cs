@@ -465,6 +465,8 @@ public class CanvasController : MonoBehaviour
         // Sorted ascending by price, using PriceCompare.
         enemyAvailableCharPool.Sort(PriceCompare);
         List<GameObject> _char = new List<GameObject>();
+        // The merge level of each chosen unit, at the same index as in _char.
+        List<int> _merge = new List<int>();
         int _cost = enemyCosts;
         int insideCells = 0;
 
@@ -500,9 +502,7 @@ public class CanvasController : MonoBehaviour
                     // selectMaxPrice throws here.
                     _char.Add(selectMaxPrice[0]);
                     insideCells++;
-                    // This writes enemyMerge onto the prefab asset in the list, not on an
-                    // instance. Every later spawn of that prefab reads it back.
-                    _char[_char.Count - 1].GetComponent<CharController>().enemyMerge = gameController.myCharsOnBoard[i].GetComponent<CharController>().merge;
+                    _merge.Add(gameController.myCharsOnBoard[i].GetComponent<CharController>().merge);
                     switch (gameController.myCharsOnBoard[i].GetComponent<CharController>().merge)
                     {
                         case 1:
@@ -525,6 +525,7 @@ public class CanvasController : MonoBehaviour
         {
             int rnd = Random.Range(0, enemyAvailableCharPool.Count);
             _char.Add(enemyAvailableCharPool[rnd]);
+            _merge.Add(0);
             insideCells++;
             _cost -= enemyAvailableCharPool[rnd].GetComponent<CharController>().price;
         }
@@ -547,10 +548,10 @@ public class CanvasController : MonoBehaviour
             int tChar = Random.Range(0, _char.Count);
             // All enemies face the way board[32] faces, so board needs more than 32 cells.
             _board[i].insideCharacter = Instantiate(_char[tChar], new Vector3(_board[i].transform.position.x, 1.15f, _board[i].transform.position.z), gameController.board[32].transform.rotation);
-            // The merge level is copied from the prefab's enemyMerge. Each merge step doubles hp
+            // The merge level comes from _merge, not from the prefab. Each merge step doubles hp
             // and damage and adds 0.25 to the magic multiplier. Example: merge 2 gives 4x hp and
             // 4x damage, and +0.5 magic.
-            _board[i].insideCharacter.GetComponent<CharController>().merge = _board[i].insideCharacter.GetComponent<CharController>().enemyMerge;
+            _board[i].insideCharacter.GetComponent<CharController>().merge = _merge[tChar];
             if (_board[i].insideCharacter.GetComponent<CharController>().merge > 0)
             {
                 _board[i].insideCharacter.GetComponent<CharController>().hp *= 2;
@@ -567,6 +568,7 @@ public class CanvasController : MonoBehaviour
                 _board[i].insideCharacter.GetComponent<CharController>().merger = true;
             }
             _char.RemoveAt(tChar);
+            _merge.RemoveAt(tChar);
         }
 
         // enemyBoard is built from whatever now sits in the enemy half. It must be built before

@@ -49,10 +49,11 @@ public class FightTests : PlayTest
         Assert.True(mirror.merger);
         Assert.InRange(EnemyPrice(false), 7 - 3, 7 - 3 + 1);
 
-        // Below the record but near it: the player's prices less one.
+        // Below the record but near it: the player's prices less one; the mirror's merge stayed with its fight.
         Start(1, "Level=5", "CurrLevel=7", "Cell0=2");
         Fight();
         Assert.InRange(EnemyPrice(false), 2, 3);
+        Assert.Equal(0, EnemyPrice(true));
     }
 
     [Fact]

@@ -21,11 +21,6 @@ public abstract class PlayTest : IDisposable
         Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", prefsFile);
         LocalizationManager.CurrentLanguageCode = "en";
         session = new Session(seed);
-        // Prefabs live for the whole process, and PlayDelay writes enemyMerge onto them.
-        foreach (GameObject unit in Game.characterList)
-        {
-            unit.GetComponent<CharController>().enemyMerge = 0;
-        }
         screen = session.Screen();
     }
 
