@@ -12,8 +12,6 @@ public class CellController : MonoBehaviour
     public GameObject insideCharacter;
     public int id;
 
-    private float currMissChance;
-    private bool trap;
     // Start is called before the first frame update
     void Start()
     {
@@ -29,38 +27,40 @@ public class CellController : MonoBehaviour
             {
                 if (cellMissChanceForMe > 0)
                 {
-                    if(!trap)
+                    if(!insideCharacter.GetComponent<CharController>().trap)
                     {
                         // Save the fighter's own dodge chance once, on the first frame a trap
-                        // applies, so later frames do not overwrite it with the trap value.
-                        currMissChance = insideCharacter.GetComponent<CharController>().dodgeChance;
-                        trap = true;
+                        // applies, so later frames do not overwrite it with the trap value. It is
+                        // kept on the fighter, so that it goes with the fighter from cell to cell.
+                        insideCharacter.GetComponent<CharController>().currMissChance = insideCharacter.GetComponent<CharController>().dodgeChance;
+                        insideCharacter.GetComponent<CharController>().trap = true;
                     }
 
                     insideCharacter.GetComponent<CharController>().dodgeChance = cellMissChanceForMe;
                 }
-                else if (trap)
+                else if (insideCharacter.GetComponent<CharController>().trap)
                 {
-                    // When the trap ends, the saved dodge chance is written back once.
-                    trap = false;
-                    insideCharacter.GetComponent<CharController>().dodgeChance = currMissChance;
+                    // When the trap ends, or the fighter stands on a cell without one, the saved
+                    // dodge chance is written back once.
+                    insideCharacter.GetComponent<CharController>().trap = false;
+                    insideCharacter.GetComponent<CharController>().dodgeChance = insideCharacter.GetComponent<CharController>().currMissChance;
                 }
             }
             else
             {
                 if (cellMissChanceForEnemy > 0)
                 {
-                    if (!trap)
+                    if (!insideCharacter.GetComponent<CharController>().trap)
                     {
-                        currMissChance = insideCharacter.GetComponent<CharController>().dodgeChance;
-                        trap = true;
+                        insideCharacter.GetComponent<CharController>().currMissChance = insideCharacter.GetComponent<CharController>().dodgeChance;
+                        insideCharacter.GetComponent<CharController>().trap = true;
                     }
                     insideCharacter.GetComponent<CharController>().dodgeChance = cellMissChanceForEnemy;
                 }
-                else if (trap)
+                else if (insideCharacter.GetComponent<CharController>().trap)
                 {
-                    trap = false;
-                    insideCharacter.GetComponent<CharController>().dodgeChance = currMissChance;
+                    insideCharacter.GetComponent<CharController>().trap = false;
+                    insideCharacter.GetComponent<CharController>().dodgeChance = insideCharacter.GetComponent<CharController>().currMissChance;
                 }
             }
         }

@@ -32,6 +32,9 @@ public class CharController : MonoBehaviour
     public float currHp;
     public float mana;
     public float dodgeChance;
+    // The fighter's own dodge chance, saved by the cell whose trap overrides it.
+    public float currMissChance;
+    public bool trap;
 
     public Transform hpBarPivot;
     public GameObject effect;

@@ -125,6 +125,11 @@ public class FightTests : PlayTest
         diligence.DiligenceAssassin();
         Do("show");
         Assert.Equal(0.25f, kingdom.dodgeChance);
+        // A hop off the trap, as Moving makes it, gives the fighter its own dodge back.
+        Named("Cell2")[0].GetComponent<CellController>().insideCharacter = kingdom.gameObject;
+        Named("Cell1")[0].GetComponent<CellController>().insideCharacter = null;
+        Do("show");
+        Assert.Equal(0.15f, kingdom.dodgeChance);
         Do("wait 5");
         Assert.Equal(0.15f, diligence.dodgeChance);
         Assert.Equal(0.15f, kingdom.dodgeChance);
