@@ -88,15 +88,14 @@ public class ComboBuffController : MonoBehaviour {
             // Summed over the player's side but only ever assigned, never added to, so the enemy
             // penalty is a flat 3, 5 or 7. It does not grow with the number of Undead fighters.
             float orkArmorDebuffOverall = 0;
+            // Every SteelBlade cell on the player's side, one of which gets the bonus after the scan.
+            List<int> steelBladePositions = new List<int>();
             // board.Length / 2 is the split point. With 16 cells, cells 0-7 get buffs and cells
             // 8-15 are the enemy side.
             for(int i = 0; i < gameController.board.Length/2; i++)
             {
                 if(gameController.board[i].insideCharacter != null)
                 {
-                    // Created anew for each cell, so it holds at most the current index when a
-                    // SteelBlade is found there.
-                    List<int> steelBladePositions = new List<int>();
                     if(gameController.board[i].insideCharacter.GetComponent<CharController>().characterRace == raceBuff) {
                         switch (raceBuff) {
                             case CharController.Race.Orc:
@@ -236,36 +235,30 @@ public class ComboBuffController : MonoBehaviour {
                                 break;
                         }
                     }
-                    // Because the list holds only the current cell, rnd is always i, so the first
-                    // SteelBlade found on the player's side gets the bonus.
-                    if (steelBladePositions.Count > 0) {
-                        int rnd = steelBladePositions[Random.Range(0, steelBladePositions.Count)];
-                        switch (count) {
-                            case 0:
-                            case 1:
-                                break;
-                            case 2:
-                            case 3:
-                                gameController.board[rnd].insideCharacter.GetComponent<CharController>().armor += 5;
-                                gameController.board[rnd].insideCharacter.GetComponent<CharController>().damage += gameController.board[rnd].insideCharacter.GetComponent<CharController>().damage * 0.5f;
-                                break;
-                            case 4:
-                            case 5:
-                                gameController.board[rnd].insideCharacter.GetComponent<CharController>().armor += 10;
-                                gameController.board[rnd].insideCharacter.GetComponent<CharController>().damage += gameController.board[rnd].insideCharacter.GetComponent<CharController>().damage * 0.75f;
-                                break;
-                            default:
-                                gameController.board[rnd].insideCharacter.GetComponent<CharController>().armor += 15;
-                                // Tier three doubles damage, so 80 becomes 160. Tier one adds
-                                // half: 80 becomes 120.
-                                gameController.board[rnd].insideCharacter.GetComponent<CharController>().damage += gameController.board[rnd].insideCharacter.GetComponent<CharController>().damage;
-                                break;
-                        }
-                        // This break leaves the outer board loop. Cells after the first SteelBlade
-                        // get no race processing in this call, and neither do other races placed
-                        // after it.
+                }
+            }
+            if (steelBladePositions.Count > 0) {
+                int rnd = steelBladePositions[Random.Range(0, steelBladePositions.Count)];
+                switch (count) {
+                    case 0:
+                    case 1:
                         break;
-                    }
+                    case 2:
+                    case 3:
+                        gameController.board[rnd].insideCharacter.GetComponent<CharController>().armor += 5;
+                        gameController.board[rnd].insideCharacter.GetComponent<CharController>().damage += gameController.board[rnd].insideCharacter.GetComponent<CharController>().damage * 0.5f;
+                        break;
+                    case 4:
+                    case 5:
+                        gameController.board[rnd].insideCharacter.GetComponent<CharController>().armor += 10;
+                        gameController.board[rnd].insideCharacter.GetComponent<CharController>().damage += gameController.board[rnd].insideCharacter.GetComponent<CharController>().damage * 0.75f;
+                        break;
+                    default:
+                        gameController.board[rnd].insideCharacter.GetComponent<CharController>().armor += 15;
+                        // Tier three doubles damage, so 80 becomes 160. Tier one adds
+                        // half: 80 becomes 120.
+                        gameController.board[rnd].insideCharacter.GetComponent<CharController>().damage += gameController.board[rnd].insideCharacter.GetComponent<CharController>().damage;
+                        break;
                 }
             }
             // Applied once after the scan, and only when an Undead fighter was seen on the
@@ -286,8 +279,7 @@ public class ComboBuffController : MonoBehaviour {
         {
             for (int i = 0; i < gameController.board.Length/2; i++)
             {
-                // Only fighters whose class matches classBuff are changed. The class path skips
-                // the early loop exit that the race path has.
+                // Only fighters whose class matches classBuff are changed.
                 if (gameController.board[i].insideCharacter != null && gameController.board[i].insideCharacter.GetComponent<CharController>().characterClass == classBuff) {
                     switch (classBuff) {
                         case CharController.Class.Warrior:

@@ -39,6 +39,11 @@ public class FightTests : PlayTest
         Assert.Equal(2, Named("HpBar(Clone)").Length);
         Assert.Single(Named("EnemyHpBar(Clone)"));
 
+        // The SteelBlade combo's armour and damage go to one of its fighters at random, here (by the seed) the second.
+        Start(100000000, "Level=1", "CurrLevel=10", "Cell0=35", "Cell1=36");
+        Fight();
+        Assert.Equal(new float[] { 6, 3 + 5 }, Game.myCharsOnBoard.Select(u => u.GetComponent<CharController>().armor));
+
         // At or past the record: the player's prices + 2 + 2 a level past it; a merged unit is
         // mirrored by a merged enemy of its price, at 3 times that price.
         Start(1, "Level=3", "CurrLevel=1", "Cell0=0", "CellMerge0=1");
