@@ -574,7 +574,8 @@ public class CharController : MonoBehaviour
             tempCol.Sort(DistanceCompare);
 
         Vector3 _t;
-        _t = new Vector3();
+        // With no free cell to step on, the hop lands back on the unit's own cell.
+        _t = new Vector3(transform.position.x, 1.5f, transform.position.z);
         for (int i = 0; i < tempCol.Count; i++)
         {
             // Only board cells count: not fence cells, and not cells already holding a unit.

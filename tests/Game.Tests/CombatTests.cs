@@ -43,4 +43,17 @@ public class CombatTests : PlayTest
         Assert.True(moved);
         Assert.Superset(new HashSet<Color> { Color.white, Game.canvasController.enemyColor, Game.canvasController.criticalColor, Game.canvasController.healingColor }, clouds);
     }
+
+    [Fact]
+    public void AUnitWithNoFreeCellToStepOnHoldsItsCell()
+    {
+        Start(1, "Level=1", "CurrLevel=10", "Cell0=0", "Cell1=15", "Cell8=25", "Cell9=35");
+        CharController hemmed = Unit("Cell0");
+        // Stunned, the neighbours hold their cells.
+        Unit("Cell1").stun = Unit("Cell8").stun = Unit("Cell9").stun = true;
+        Vector3 cell = hemmed.transform.position;
+        Do("click Play");
+        Do("wait 2");
+        Assert.Equal((cell.x, cell.z), (hemmed.transform.position.x, hemmed.transform.position.z));
+    }
 }
