@@ -281,13 +281,13 @@ public class CanvasController : MonoBehaviour
         // Setting this to false stops any counter animation already running, so only the newest
         // one goes on updating the texts.
         moneyProcess = false;
-        StartCoroutine(MoneyAnimation(prevScoin, prevGcoin));
+        StartCoroutine(MoneyAnimation(gameController.silverCoins - prevScoin, gameController.goldCoins - prevGcoin));
     }
 
     /// <summary>
-    /// s and g start as the old totals and ease toward 0. The text shows the current total minus
-    /// the part still left to go. Example: gold 10 from 0 shows 10 - g, which climbs toward 10. The
-    /// loop ends once both truncate to 0, and the exact values are written at the end.
+    /// s and g start as the change from the old totals and ease toward 0. The text shows the current
+    /// total minus the part still left to go. Example: gold 10 from 0 shows 10 - g, which climbs
+    /// toward 10. The loop ends once both truncate to 0, and the exact values are written at the end.
     /// </summary>
     IEnumerator MoneyAnimation(float s, float g)
     {
@@ -302,8 +302,8 @@ public class CanvasController : MonoBehaviour
             }
             else
             {
-                silverCoinsText[0].text = (gameController.silverCoins + (int)s) + "";
-                silverCoinsText[1].text = (gameController.silverCoins + (int)s) + "";
+                silverCoinsText[0].text = (gameController.silverCoins - (int)s) + "";
+                silverCoinsText[1].text = (gameController.silverCoins - (int)s) + "";
             }
             g = Mathf.Lerp(g, 0.0f, Time.deltaTime * 6.0f);
             if ((int)g > 0)
@@ -313,8 +313,8 @@ public class CanvasController : MonoBehaviour
             }
             else
             {
-                goldCoinsText[0].text = (gameController.goldCoins + (int)g) + "";
-                goldCoinsText[1].text = (gameController.goldCoins + (int)g) + "";
+                goldCoinsText[0].text = (gameController.goldCoins - (int)g) + "";
+                goldCoinsText[1].text = (gameController.goldCoins - (int)g) + "";
             }
             if ((int)s == 0 && (int)g == 0)
             {
