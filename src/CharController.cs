@@ -94,9 +94,8 @@ public class CharController : MonoBehaviour
             return;
         }
 
-        // A unit with exactly 0 health still passes this check. The damage methods use <= 0 for
-        // death.
-        if (!startFight || currHp < 0)
+        // The damage methods use <= 0 for death, so a unit at exactly 0 health stops here too.
+        if (!startFight || currHp <= 0)
             return;
 
         if (!target)
@@ -1376,9 +1375,11 @@ public class CharController : MonoBehaviour
             yield return null;
         }
         Destroy(_a);
-        Instantiate(effect, target.transform.position + Vector3.up, effect.transform.rotation);
         if (target != null)
+        {
+            Instantiate(effect, target.transform.position + Vector3.up, effect.transform.rotation);
             target.GetComponent<CharController>().GetMagicDamage(currDamage * 2 * magicDamageMultiplicator, true);
+        }
     }
 
     IEnumerator UndeadHunterProcess()
