@@ -53,7 +53,6 @@ public class CharController : MonoBehaviour
     public float knightShieldChance;
 
     public int merge;
-    public int enemyMerge;
 
     public float magicDamageMultiplicator = 1;
     public float arrowSpeed = 5;
