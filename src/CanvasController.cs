@@ -138,14 +138,14 @@ public class CanvasController : MonoBehaviour
                 }
                 break;
             case 4:
-                int draw2 = PlayerPrefs.GetInt("GoldBonus");
-                if (draw2 < 5)
+                int bonus = PlayerPrefs.GetInt("GoldBonus");
+                if (bonus < 5)
                 {
-                    if (gameController.goldCoins >= goldBonusCosts[draw2])
+                    if (gameController.goldCoins >= goldBonusCosts[bonus])
                     {
-                        PlayerPrefs.SetInt("GoldBonus", draw2 + 1);
+                        PlayerPrefs.SetInt("GoldBonus", bonus + 1);
                         aSource.PlayOneShot(audioFx[4]);
-                        gameController.goldCoins -= goldBonusCosts[draw2];
+                        gameController.goldCoins -= goldBonusCosts[bonus];
                         UpdateShop();
                         UpdateMoney();
                     }
@@ -213,18 +213,18 @@ public class CanvasController : MonoBehaviour
         {
             betterDraw.transform.GetChild(0).GetChild(2).GetChild(0).GetComponent<Text>().text = betterDrawCosts[drw].ToString();
         }
-        int drw2 = PlayerPrefs.GetInt("GoldBonus");
-        for (int i = 0; i < drw2; i++)
+        int bonus = PlayerPrefs.GetInt("GoldBonus");
+        for (int i = 0; i < bonus; i++)
         {
             goldBonus.transform.GetChild(0).GetChild(3).GetChild(i).GetComponent<Image>().color = upgradeColor;
         }
-        if (drw2 > 4)
+        if (bonus > 4)
         {
             goldBonus.transform.GetChild(0).GetChild(2).GetChild(0).GetComponent<Text>().text = "Max";
         }
         else
         {
-            goldBonus.transform.GetChild(0).GetChild(2).GetChild(0).GetComponent<Text>().text = goldBonusCosts[drw2].ToString();
+            goldBonus.transform.GetChild(0).GetChild(2).GetChild(0).GetComponent<Text>().text = goldBonusCosts[bonus].ToString();
         }
     }
 
@@ -295,27 +295,11 @@ public class CanvasController : MonoBehaviour
         while (moneyProcess)
         {
             s = Mathf.Lerp(s, 0.0f, Time.deltaTime * 6.0f);
-            if ((int)s > 0)
-            {
-                silverCoinsText[0].text = (gameController.silverCoins - (int)s) + "";
-                silverCoinsText[1].text = (gameController.silverCoins - (int)s) + "";
-            }
-            else
-            {
-                silverCoinsText[0].text = (gameController.silverCoins - (int)s) + "";
-                silverCoinsText[1].text = (gameController.silverCoins - (int)s) + "";
-            }
+            silverCoinsText[0].text = (gameController.silverCoins - (int)s) + "";
+            silverCoinsText[1].text = (gameController.silverCoins - (int)s) + "";
             g = Mathf.Lerp(g, 0.0f, Time.deltaTime * 6.0f);
-            if ((int)g > 0)
-            {
-                goldCoinsText[0].text = (gameController.goldCoins - (int)g) + "";
-                goldCoinsText[1].text = (gameController.goldCoins - (int)g) + "";
-            }
-            else
-            {
-                goldCoinsText[0].text = (gameController.goldCoins - (int)g) + "";
-                goldCoinsText[1].text = (gameController.goldCoins - (int)g) + "";
-            }
+            goldCoinsText[0].text = (gameController.goldCoins - (int)g) + "";
+            goldCoinsText[1].text = (gameController.goldCoins - (int)g) + "";
             if ((int)s == 0 && (int)g == 0)
             {
                 moneyProcess = false;
@@ -430,12 +414,12 @@ public class CanvasController : MonoBehaviour
         {
             // Otherwise the budget is set from the total price of the player's units. The first
             // half of board is taken as the player's side.
-            int hardMyPriceMin = 0;
+            int myPriceSum = 0;
             for (int i = 0; i < gameController.board.Length / 2; i++)
             {
                 if (gameController.board[i].insideCharacter != null)
                 {
-                    hardMyPriceMin += gameController.board[i].insideCharacter.GetComponent<CharController>().price;
+                    myPriceSum += gameController.board[i].insideCharacter.GetComponent<CharController>().price;
                 }
             }
             if (gameController.level >= gameController.currLevel)
@@ -443,13 +427,13 @@ public class CanvasController : MonoBehaviour
                 // At or past currLevel, the enemy gets 2 extra, plus 2 for each level beyond it.
                 // Example: player units worth 6 at level 12 with currLevel 10 gives 6 + 2 + 4 =
                 // 12.
-                enemyCosts = hardMyPriceMin + 2 + (gameController.level - gameController.currLevel) * 2;
+                enemyCosts = myPriceSum + 2 + (gameController.level - gameController.currLevel) * 2;
             }
             else
             {
                 // Below currLevel, the difference is clamped to -1, so the enemy budget is at most
                 // one less than the player's units.
-                enemyCosts = hardMyPriceMin + Mathf.Clamp(gameController.level - gameController.currLevel, -1, 999);
+                enemyCosts = myPriceSum + Mathf.Clamp(gameController.level - gameController.currLevel, -1, 999);
             }
         }
         List<GameObject> enemyAvailableCharPool = new List<GameObject>();
@@ -477,30 +461,30 @@ public class CanvasController : MonoBehaviour
         {
             if (gameController.myCharsOnBoard[i].GetComponent<CharController>().merge > 0)
             {
-                int merge = 0;
+                int mergeCost = 0;
                 switch (gameController.myCharsOnBoard[i].GetComponent<CharController>().merge)
                 {
                     case 1:
-                        merge = gameController.myCharsOnBoard[i].GetComponent<CharController>().price * 3;
+                        mergeCost = gameController.myCharsOnBoard[i].GetComponent<CharController>().price * 3;
                         break;
                     case 2:
-                        merge = gameController.myCharsOnBoard[i].GetComponent<CharController>().price * 9;
+                        mergeCost = gameController.myCharsOnBoard[i].GetComponent<CharController>().price * 9;
                         break;
                 }
-                if (merge <= _cost)
+                if (mergeCost <= _cost)
                 {
-                    List<GameObject> selectMaxPrice = new List<GameObject>();
+                    List<GameObject> samePrice = new List<GameObject>();
                     for (int j = 0; j < enemyAvailableCharPool.Count; j++)
                     {
                         if (enemyAvailableCharPool[j].GetComponent<CharController>().price == gameController.myCharsOnBoard[i].GetComponent<CharController>().price)
                         {
-                            selectMaxPrice.Add(enemyAvailableCharPool[j]);
+                            samePrice.Add(enemyAvailableCharPool[j]);
                         }
                     }
-                    while (selectMaxPrice.Count > 1) selectMaxPrice.RemoveAt(Random.Range(0, selectMaxPrice.Count));
+                    while (samePrice.Count > 1) samePrice.RemoveAt(Random.Range(0, samePrice.Count));
                     // This assumes the pool has at least one unit at this price. An empty
-                    // selectMaxPrice throws here.
-                    _char.Add(selectMaxPrice[0]);
+                    // samePrice throws here.
+                    _char.Add(samePrice[0]);
                     insideCells++;
                     _merge.Add(gameController.myCharsOnBoard[i].GetComponent<CharController>().merge);
                     switch (gameController.myCharsOnBoard[i].GetComponent<CharController>().merge)
