@@ -571,9 +571,8 @@ public class CharController : MonoBehaviour
         if (tempCol.Count > 0)
             tempCol.Sort(DistanceCompare);
 
-        Vector3 _t;
         // With no free cell to step on, the hop lands back on the unit's own cell.
-        _t = new Vector3(transform.position.x, 1.5f, transform.position.z);
+        Vector3 _t = new Vector3(transform.position.x, 1.5f, transform.position.z);
         for (int i = 0; i < tempCol.Count; i++)
         {
             // Only board cells count: not fence cells, and not cells already holding a unit.
@@ -647,9 +646,8 @@ public class CharController : MonoBehaviour
         {
             // Stored criticals from the Kingdom Assassin ability always deal 1.5× and skip the
             // random crit and stun rolls.
-            float _d = currDamage * 1.5f;
             countCriticalAttacks--;
-            target.GetComponent<CharController>().GetDamage(_d, true);
+            target.GetComponent<CharController>().GetDamage(currDamage * 1.5f, true);
         }
         else
         {
@@ -671,15 +669,15 @@ public class CharController : MonoBehaviour
         {
             if (!noMana)
             {
-                int ringBonus = 0;
+                int levelBonus = 0;
 
                 // Enemy units gain extra mana when the level is above the recorded CurrLevel. For
                 // example, level 5 with CurrLevel 3 adds (5 - 3) × 3 = 6 per attack.
                 if (!isMine && gameController.level - gameController.currLevel > 0)
-                    ringBonus += (gameController.level - gameController.currLevel) * 3;
+                    levelBonus += (gameController.level - gameController.currLevel) * 3;
 
                 // The base gain is 6..9, because the int upper bound is excluded.
-                mana += Random.Range(6, 10) + ringBonus;
+                mana += Random.Range(6, 10) + levelBonus;
                 if (mana > 100)
                     mana = 100;
             }
@@ -1071,7 +1069,7 @@ public class CharController : MonoBehaviour
             yield return null;
         }
         Instantiate(addEffect, new Vector3(_a.transform.position.x, 1.25f, _a.transform.position.z), addEffect.transform.rotation);
-        Collider[] col = Physics.OverlapBox(_a.transform.position, Vector3.one * 1);
+        Collider[] col = Physics.OverlapBox(_a.transform.position, Vector3.one);
         foreach (Collider col2 in col)
         {
             if (col2.GetComponent<CellController>() && col2.GetComponent<CellController>().insideCharacter != null && col2.GetComponent<CellController>().insideCharacter.GetComponent<CharController>().currHp > 0 && !col2.GetComponent<CellController>().insideCharacter.GetComponent<CharController>().startCorpse && col2.GetComponent<CellController>().insideCharacter.GetComponent<CharController>().isMine != isMine)
@@ -1088,23 +1086,23 @@ public class CharController : MonoBehaviour
     {
         GameObject tar = target;
         Instantiate(addEffect, tar.transform.position + Vector3.up, tar.transform.rotation);
-        List<GameObject> objcts = new List<GameObject>();
+        List<GameObject> objects = new List<GameObject>();
         for (int i = 0; i < tar.transform.childCount; i++)
         {
             if (tar.transform.GetChild(i).gameObject.activeInHierarchy)
             {
                 tar.transform.GetChild(i).gameObject.SetActive(false);
-                objcts.Add(tar.transform.GetChild(i).gameObject);
+                objects.Add(tar.transform.GetChild(i).gameObject);
             }
         }
-        GameObject chiken = Instantiate(effect, tar.transform.position, tar.transform.rotation);
-        chiken.transform.SetParent(tar.transform, true);
+        GameObject chicken = Instantiate(effect, tar.transform.position, tar.transform.rotation);
+        chicken.transform.SetParent(tar.transform, true);
 
         tar.GetComponent<CharController>().stun = true;
         yield return new WaitForSeconds(3);
 
-        Destroy(chiken);
-        foreach (GameObject _o in objcts)
+        Destroy(chicken);
+        foreach (GameObject _o in objects)
         {
             // Children destroyed during the 3 s are skipped.
             if (_o != null)
@@ -1406,7 +1404,7 @@ public class CharController : MonoBehaviour
         GetComponent<Animator>().SetBool("Dead", true);
         yield return new WaitForSeconds(2);
         mana = 0;
-        Instantiate<GameObject>(effect, transform.position, effect.transform.rotation, transform);
+        Instantiate(effect, transform.position, effect.transform.rotation, transform);
         GetComponent<Animator>().SetBool("Dead", false);
         currHp = hp * 0.5f;
     }
@@ -1772,7 +1770,7 @@ public class CharController : MonoBehaviour
         Instantiate(effect, transform.position, effect.transform.rotation);
         // Gives living Race.Pirate allies nearby, including the caster, +15 % of base damage for
         // the rest of the fight. The bonus stacks with each cast.
-        Collider[] col = Physics.OverlapBox(transform.position, Vector3.one * 1);
+        Collider[] col = Physics.OverlapBox(transform.position, Vector3.one);
         foreach (Collider col2 in col)
         {
             if (col2.GetComponent<CellController>() && col2.GetComponent<CellController>().insideCharacter != null && col2.GetComponent<CellController>().insideCharacter.GetComponent<CharController>().currHp > 0 && !col2.GetComponent<CellController>().insideCharacter.GetComponent<CharController>().startCorpse && col2.GetComponent<CellController>().insideCharacter.GetComponent<CharController>().isMine == isMine && col2.GetComponent<CellController>().insideCharacter.GetComponent<CharController>().characterRace == Race.Pirate)
@@ -1827,7 +1825,7 @@ public class CharController : MonoBehaviour
             yield return null;
         }
         Instantiate(addEffect, new Vector3(_a.transform.position.x, 1.25f, _a.transform.position.z), addEffect.transform.rotation);
-        Collider[] col = Physics.OverlapBox(_a.transform.position, Vector3.one * 1);
+        Collider[] col = Physics.OverlapBox(_a.transform.position, Vector3.one);
         foreach (Collider col2 in col)
         {
             if (col2.GetComponent<CellController>() && col2.GetComponent<CellController>().insideCharacter != null && col2.GetComponent<CellController>().insideCharacter.GetComponent<CharController>().currHp > 0 && !col2.GetComponent<CellController>().insideCharacter.GetComponent<CharController>().startCorpse && col2.GetComponent<CellController>().insideCharacter.GetComponent<CharController>().isMine != isMine)
