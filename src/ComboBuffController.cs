@@ -87,7 +87,7 @@ public class ComboBuffController : MonoBehaviour {
         {
             // Summed over the player's side but only ever assigned, never added to, so the enemy
             // penalty is a flat 3, 5 or 7. It does not grow with the number of Undead fighters.
-            float orkArmorDebuffOverall = 0;
+            float undeadArmorDebuff = 0;
             // Every SteelBlade cell on the player's side, one of which gets the bonus after the scan.
             List<int> steelBladePositions = new List<int>();
             // board.Length / 2 is the split point. With 16 cells, cells 0-7 get buffs and cells
@@ -123,14 +123,14 @@ public class ComboBuffController : MonoBehaviour {
                                         break;
                                     case 2:
                                     case 3:
-                                        orkArmorDebuffOverall = 3;
+                                        undeadArmorDebuff = 3;
                                         break;
                                     case 4:
                                     case 5:
-                                        orkArmorDebuffOverall = 5;
+                                        undeadArmorDebuff = 5;
                                         break;
                                     default:
-                                        orkArmorDebuffOverall = 7;
+                                        undeadArmorDebuff = 7;
                                         break;
                                 }
                                 break;
@@ -264,13 +264,13 @@ public class ComboBuffController : MonoBehaviour {
             // Applied once after the scan, and only when an Undead fighter was seen on the
             // player's side at tier one or higher. Armor can go below zero, because nothing here
             // clamps it.
-            if(orkArmorDebuffOverall > 0) {
+            if(undeadArmorDebuff > 0) {
                 // Walks only the second half of board, the enemy side.
                 for (int i = gameController.board.Length/2; i < gameController.board.Length; i++)
                 {
                     if (gameController.board[i].insideCharacter != null)
                     {
-                        gameController.board[i].insideCharacter.GetComponent<CharController>().armor -= orkArmorDebuffOverall;
+                        gameController.board[i].insideCharacter.GetComponent<CharController>().armor -= undeadArmorDebuff;
                     }
                 }
             }
